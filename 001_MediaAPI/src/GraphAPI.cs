@@ -19,9 +19,7 @@ using log4net.Repository.Hierarchy;
 using DirectShowLib;
 
 using System.Windows.Forms;
-using Microsoft.DirectX.Direct3D;
 
-using Device = Microsoft.DirectX.Direct3D.Device;
 
 namespace MediaAPI
 {

@@ -1,4 +1,3 @@
-using MediaControl.Exceptions;
 using System;
 using System.Collections.Generic;
 

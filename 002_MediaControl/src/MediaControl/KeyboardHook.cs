@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Runtime.Remoting;
-using MediaAPI.Win32;
 using System.Runtime.Remoting.Channels.Tcp;
 using System.ComponentModel;
 using Microsoft.MediaCenter.UI;
@@ -585,6 +584,12 @@ namespace MediaControl
                     {
                         logger.Log(Level.Error, "Remote Control Hook error on command", e);
                     }
+                    break;
+                case RemoteControlButton.BlockHook:
+                    this.MediaControl.IsBlocked = true;
+                    break;
+                case RemoteControlButton.UnblockHook:
+                    this.MediaControl.IsBlocked = false;
                     break;
             }
         }

@@ -10,7 +10,6 @@ using System.IO;
 using System.Collections;
 using System.Windows;
 using System.Windows.Forms;
-using RemoteControl;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
 using Microsoft.Win32;

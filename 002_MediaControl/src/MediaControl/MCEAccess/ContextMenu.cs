@@ -63,7 +63,7 @@ namespace MediaControl.MCEAccess
             // before the throw.
             try
             {
-                logger = MediaControl.MCEGlobal.logger;
+                logger = MCEGlobal.logger;
                 
                 // Delegates collection instance
                 if (methodDelegates == null)
