@@ -215,13 +215,13 @@ namespace EHShell
 
         /// <summary>
         /// page NAME [EMAIL]: launches MCMLAddin with the entry point parameters of its registration
-        /// [NAME, log file, log level, graph flag (the e-mail address for Messenger)]; Default through
-        /// AddinLauncher.
+        /// [NAME, log file, log level, graph data flag (on: the pages read ffdshow's streams; the e-mail
+        /// address for Messenger)]; Default through AddinLauncher.
         /// </summary>
         private string openPage(string arguments)
         {
             string[] args = arguments.Split(' ');
-            AddInHost host = new AddInHost(environment, new ArrayList { args[0], "MediaControl.log", 0, args[0] == "Messenger" ? (object)args[1] : false });
+            AddInHost host = new AddInHost(environment, new ArrayList { args[0], "MediaControl.log", 0, args[0] == "Messenger" ? (object)args[1] : true });
             IDictionary<string, object> before = HistoryOrientedPageSession.CurrentProperties;
             if (args[0] == "Default")
             {
@@ -369,8 +369,8 @@ namespace EHShell
                         item.Handler(item, new MenuResultArgs(item));
                         if (item.CloseMenuOnSelect)
                             ucp.CancelContextMenuIfActive();
-                        string page = opened(before);
-                        return "picked " + title + (page == null ? "" : ", " + page);
+                        string shown = opened(before);
+                        return "picked " + title + (shown == null ? "" : ", " + shown);
                     }
             return "no menu item " + title;
         }

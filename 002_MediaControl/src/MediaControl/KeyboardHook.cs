@@ -128,19 +128,16 @@ namespace MediaControl
                 {
                     BinaryClientFormatterSinkProvider clientProvider = new BinaryClientFormatterSinkProvider();
                     BinaryServerFormatterSinkProvider serverProvider = new BinaryServerFormatterSinkProvider();
-                    serverProvider.TypeFilterLevel = TypeFilterLevel.Low;
+                    serverProvider.TypeFilterLevel = TypeFilterLevel.Full;
 
                     IDictionary props = new Hashtable();
                     props["port"] = 1080;
                     props["name"] = Guid.NewGuid().ToString();
-                    props["typeFilterLevel"] = TypeFilterLevel.Low;
+                    props["typeFilterLevel"] = TypeFilterLevel.Full;
                     props["rejectRemoteRequests"] = true;
 
                     channel = new TcpChannel(props, clientProvider, serverProvider);
                     ChannelServices.RegisterChannel(channel, false);
-
-                    RemotingConfiguration.RegisterWellKnownServiceType(typeof(RemoteOperation),
-                    "RemoteOperation", WellKnownObjectMode.Singleton);
 
                     ThisRef = RemotingServices.Marshal(this, "RemoteOperation");
 

@@ -171,7 +171,7 @@ namespace MediaControl
                 }
                 Process[] procs = Process.GetProcessesByName("ehshell");
                 Process mediaCenter = (procs.Length > 0) ? procs[0] : Process.GetCurrentProcess();
-                keyboardHook = new KeyboardHook(mediaCenter, new KeyDownHook(keyDown), installDir + @"\RemoteControlHook.exe",
+                keyboardHook = new KeyboardHook(mediaCenter, new KeyDownHook(keyDown), System.IO.Path.Combine(installDir, "RemoteControlHook.exe"),
                     true, true, this, logger);
                 logger.Log(Level.Debug, "Media Control background add-in started", null);
             }

@@ -251,7 +251,7 @@ namespace MediaControl.MCEAccess
         /// <returns>Method reference</returns>
         private Delegate getMenuResultHandler(MethodInfo methodInfo)
         {
-            Type[] parameterTypes = new Type[] { typeof(object), MCEGlobal.MenuResultArgType };
+            Type[] parameterTypes = new Type[] { typeof(ContextMenu), typeof(object), MCEGlobal.MenuResultArgType };
 
             // Tying the dynamic method to MediaControlBootstrap gives its IL that type's member
             // access.
@@ -270,7 +270,7 @@ namespace MediaControl.MCEAccess
 
             // The delegate's signature must match MenuResultHandlerType, which takes (object,
             // MenuResultArg).
-            return handler.CreateDelegate(MCEGlobal.MenuResultHandlerType);
+            return handler.CreateDelegate(MCEGlobal.MenuResultHandlerType, this);
         }
 
         /// <summary>
