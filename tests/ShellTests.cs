@@ -84,8 +84,8 @@ namespace MediaControlTests
         [Fact]
         public void Streams_SelectingAudioStreamSwitchesFFDShow()
         {
-            PlayAndOpen("Streams", "Streams", "audio:English/eng,French/fre subs:English/eng");
-            Expect("get AudioStreams", "AudioStreams = [English, French]");
+            PlayAndOpen("Streams", "Streams", "audio:English/eng,English/fre subs:English/eng");
+            Expect("get AudioStreams", "AudioStreams = [English, English (2)]");
             Expect("get CurrentAudioStream", "CurrentAudioStream = 0");
             Expect("set CurrentAudioStream 1", "set CurrentAudioStream");
             Expect("page Streams", "page Streams open");
@@ -99,7 +99,9 @@ namespace MediaControlTests
             Expect("call deleteBookmarks", "deleteBookmarks = True");
             Expect("position 754", "position 754");
             Expect("call setBookmark", "setBookmark = True");
-            Expect("get Bookmarks", "Bookmarks = [00:12:34]");
+            Expect("position 90", "position 90");
+            Expect("call setBookmark", "setBookmark = True");
+            Expect("get Bookmarks", "Bookmarks = [00:01:30, 00:12:34]");
             Assert.StartsWith("getBookmarkImage = file://", ShellFixture.Shell.Execute("call getBookmarkImage 00:12:34"));
 
             PlayAndOpen("Other", "Bookmarks");
