@@ -26,6 +26,9 @@ namespace MediaControlTests
                 {
                     if (shell == null)
                     {
+                        // The add-in starts the hook program of this build
+                        using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\RallaTo\MediaControl"))
+                            key.SetValue("InstallDir", Path.GetDirectoryName(typeof(ShellFixture).Assembly.Location));
                         shell = new Shell(writer);
                         shell.Execute("addin");
                     }
@@ -230,6 +233,21 @@ namespace MediaControlTests
             hook.InfoMenu(true);
             Expect("menu pick Media Control", "picked Media Control, page Default open");
             Expect("menu", "no context menu");
+        }
+
+        [Fact]
+        public void Bootstrap_ChangesRefreshRateOrSaysSoInDialog()
+        {
+            ShellFixture.Shell.ToString();
+            BootstrapOperations bootstrap = (BootstrapOperations)Activator.GetObject(typeof(BootstrapOperations),
+                "tcp://127.0.0.1:" + MediaControlBootstrap.Port + "/" + MediaControlBootstrap.ObjectUri);
+            bootstrap.ChangeRefreshRate(50);
+            DisplaySettings.DisplayDevice display = new DisplaySettings().getDefaultDevice();
+            Assert.Equal(50, display.deviceModes[display.currentMode].deviceMode.dmDisplayFrequency);
+
+            int mark = ShellFixture.Output.Length;
+            bootstrap.ChangeRefreshRate(75);
+            Assert.Equal("dialog: Media Control: No display mode at 75 Hz [OK]\n", ShellFixture.Output.Substring(mark));
         }
 
         [Fact]
