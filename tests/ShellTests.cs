@@ -1,5 +1,7 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using EHShell;
 using MediaControl;
 using Microsoft.Win32;
@@ -125,7 +127,13 @@ namespace MediaControlTests
             try
             {
                 PlayAndOpen("Presets", "Presets");
-                Assert.Contains("shelltestb", ShellFixture.Shell.Execute("get presetsList"));
+                string presets = ShellFixture.Shell.Execute("get presetsList");
+                Assert.Contains("shelltestb", presets);
+                // the page shows the preset the decoder uses: its first, and not one it rejects
+                string first = presets.Split('[', ',', ']')[1];
+                Expect("get ActivePreset", "ActivePreset = " + first);
+                Expect("set ActivePreset NoSuchPreset", "set ActivePreset");
+                Expect("get ActivePreset", "ActivePreset = " + first);
                 Expect("set ActivePreset shelltestb", "set ActivePreset");
                 Expect("get ActivePreset", "ActivePreset = shelltestb");
                 Expect("set ActiveAudioPreset ShellTestAudio", "set ActiveAudioPreset");
@@ -185,6 +193,28 @@ namespace MediaControlTests
             Expect("set FFDShowActiveInstance 1", "set FFDShowActiveInstance");
             Expect("get FFDShowActiveInstance", "FFDShowActiveInstance = 1");
             Expect("get isFFDShowActive", "isFFDShowActive = True");
+        }
+
+        /// <summary>
+        /// MCERelaunch ends every ehshell (none of this process's) and starts SystemRoot\ehome\ehshell.exe:
+        /// here a script that leaves a file.
+        /// </summary>
+        [Fact]
+        public void RelaunchWMC_StartsMediaCenterAgain()
+        {
+            string root = Path.Combine(folder, "SystemRoot");
+            string started = Path.Combine(root, "started");
+            string program = Path.Combine(root, "ehome", "ehshell.exe");
+            Directory.CreateDirectory(Path.GetDirectoryName(program));
+            File.Delete(started);
+            File.WriteAllText(program, "#!/bin/sh\ntouch " + started + "\n");
+            Process.Start("chmod", "+x " + program).WaitForExit();
+            Environment.SetEnvironmentVariable("SystemRoot", root);
+            Expect("page Default", "page Default open");
+            Expect("call RelaunchWMC", "RelaunchWMC done");
+            for (int i = 0; i < 100 && !File.Exists(started); i++)
+                Thread.Sleep(100);
+            Assert.True(File.Exists(started));
         }
 
         [Fact]

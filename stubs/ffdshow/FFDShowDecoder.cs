@@ -6,6 +6,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Text;
+using Microsoft.Win32;
 
 namespace FFDShowStandIn
 {
@@ -87,6 +88,7 @@ namespace FFDShowStandIn
         private static readonly Dictionary<IntPtr, FFDShowDecoder> decoders = new Dictionary<IntPtr, FFDShowDecoder>();
 
         private int paramId;
+        private string activePreset;
 
         public IntPtr Handle { get; private set; }
         public string SourceFile { get; set; }
@@ -96,7 +98,19 @@ namespace FFDShowStandIn
         public int FrameRate { get; set; }
         public bool InRunningObjectTable { get; private set; }
         public List<string> Presets { get; } = new List<string>();
-        public string ActivePreset { get; set; }
+        /// <summary>
+        /// The preset in use; ffdshow keeps its name as activePreset in its video settings.
+        /// </summary>
+        public string ActivePreset
+        {
+            get { return activePreset; }
+            set
+            {
+                activePreset = value;
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\GNU\ffdshow"))
+                    key.SetValue("activePreset", value);
+            }
+        }
         public Dictionary<int, int> IntParams { get; } = new Dictionary<int, int>();
         public Dictionary<int, string> StringParams { get; } = new Dictionary<int, string>();
         public List<FFDShowStream> AudioStreams { get; } = new List<FFDShowStream>();

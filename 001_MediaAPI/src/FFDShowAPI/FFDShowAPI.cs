@@ -310,7 +310,7 @@ namespace MediaAPI.FFDShowAPI
 		}
 
 		/// <summary>
-		/// Active video preset, remembered in ffdshow's video settings
+		/// Active video preset, as ffdshow keeps it in its video settings
 		/// </summary>
 		public string ActivePreset
 		{
@@ -322,8 +322,6 @@ namespace MediaAPI.FFDShowAPI
 			set
 			{
 				copyData(SETACTIVEPRESET, value);
-				using (RegistryKey key = Registry.CurrentUser.CreateSubKey(videoKey))
-					key.SetValue(activePresetValue, value);
 			}
 		}
 

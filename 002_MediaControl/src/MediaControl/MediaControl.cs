@@ -127,6 +127,7 @@ namespace MediaControl
                     break;
             }
             newLogger.Repository.Configured = true;
+            GraphAPI.Logger = newLogger;
             logger = newLogger;
             return logger;
         }

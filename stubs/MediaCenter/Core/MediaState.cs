@@ -163,7 +163,7 @@ namespace Microsoft.MediaCenter.Samples.MediaState
                 catch (Exception)
                 {
                     lock (subscribers)
-                        subscribers.Remove(sink);
+                        subscribers.RemoveAll(s => ReferenceEquals(s, sink));
                 }
             }
         }
