@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
@@ -6,6 +7,8 @@ using LinFu.Common;
 using LinFu.Delegates;
 using LinFu.Reflection;
 using MediaControl;
+using Microsoft.MediaCenter;
+using Microsoft.MediaCenter.Hosting;
 using Xunit;
 
 namespace MediaControlTests
@@ -49,15 +52,31 @@ namespace MediaControlTests
         }
 
         [Fact]
-        public void Slider_ValueStrNegatesLeadingZeroAndKeepsValueOnBadInput()
+        public void Slider_ValueStrNegatesLeadingZeroDigitsAndKeepsValueOnBadInput()
         {
             Slider slider = new Slider();
             slider.ValueStr = "05";
             Assert.Equal(-5, slider.Value);
+            slider.ValueStr = (0.5).ToString();
+            Assert.Equal(0.5, slider.Value);
             slider.ValueStr = "7";
             Assert.Equal(7, slider.Value);
             slider.ValueStr = "x";
             Assert.Equal("7", slider.ValueStr);
+        }
+
+        #endregion
+
+        #region MCMLAddin
+
+        [Fact]
+        public void MCMLAddin_LaunchFromExtenderLeavesBeforeLoggerIsSet()
+        {
+            MCMLAddin.logger = null;
+            MediaCenterEnvironment extender = new MediaCenterEnvironment();
+            extender.Capabilities["console"] = false;
+            new MCMLAddin().Launch(new AddInHost(extender, new ArrayList { "Default", "MediaControl.log", 0, true }));
+            Assert.NotNull(MCMLAddin.logger);
         }
 
         #endregion

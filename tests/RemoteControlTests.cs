@@ -89,6 +89,9 @@ namespace MediaControlTests
             device.ProcessMessage(AppCommand(46));
             Assert.True(addin.SkipButton);
             addin.SkipButton = false;
+            device.ProcessMessage(AppCommand(14));
+            Assert.True(addin.SkipButton);
+            addin.SkipButton = false;
             device.ProcessMessage(Message.Create(IntPtr.Zero, 0x0100, new IntPtr(49), IntPtr.Zero));
             Assert.True(addin.SkipButton);
 

@@ -278,6 +278,13 @@ namespace MediaControlTests
             int mark = ShellFixture.Output.Length;
             bootstrap.ChangeRefreshRate(75);
             Assert.Equal("dialog: Media Control: No display mode at 75 Hz [OK]\n", ShellFixture.Output.Substring(mark));
+
+            // the stand-in adapter takes its 24 Hz mode only after a restart
+            mark = ShellFixture.Output.Length;
+            bootstrap.ChangeRefreshRate(24);
+            Assert.Equal("dialog: Media Control: No display mode at 24 Hz [OK]\n", ShellFixture.Output.Substring(mark));
+            display = new DisplaySettings().getDefaultDevice();
+            Assert.Equal(50, display.deviceModes[display.currentMode].deviceMode.dmDisplayFrequency);
         }
 
         [Fact]

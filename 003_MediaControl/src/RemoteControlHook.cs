@@ -80,6 +80,7 @@ namespace MediaControl
 
             // keep-alive thread
             keepAliveThread = new Thread(new ThreadStart(keepAlive));
+            keepAliveThread.IsBackground = true;
             keepAliveThread.Start();
 
             // initialize remote control device
@@ -91,8 +92,7 @@ namespace MediaControl
             catch (Exception e)
             {
                 MessageBox.Show("Error during initialization of remote control hook\n" + e.StackTrace);
-                // Exit is requested but run() keeps going, so _remote stays null and WndProc
-                // forwards nothing.
+                // No message loop runs yet, so Main checks _remote and starts none.
                 Application.Exit();
             }
 
@@ -143,7 +143,8 @@ namespace MediaControl
 		{
 			RemoteControlHook form = new RemoteControlHook();
             form.run();
-			Application.Run(form);
+			if (form._remote != null)
+				Application.Run(form);
 		}
 
         private void Form1_Load(System.Object sender, System.EventArgs e)

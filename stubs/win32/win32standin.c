@@ -315,7 +315,8 @@ typedef struct {
 } DEVMODE;
 
 static const char adapterName[] = "\\\\.\\DISPLAY1";
-static const int modes[][4] = { { 1920, 1080, 32, 60 }, { 1920, 1080, 32, 50 }, { 1280, 720, 32, 60 }, { 1280, 720, 32, 50 } };
+static const int modes[][4] = { { 1920, 1080, 32, 60 }, { 1920, 1080, 32, 50 }, { 1280, 720, 32, 60 }, { 1280, 720, 32, 50 },
+                                { 1920, 1080, 32, 24 } };
 #define NMODES ((int)(sizeof(modes) / sizeof(modes[0])))
 static int currentMode;
 
@@ -351,12 +352,14 @@ BOOL EnumDisplaySettings(const char *device, DWORD modeNum, DEVMODE *dm)
     return 1;
 }
 
-/* Makes the listed mode with the same width, height, depth and frequency current: 0, or -2 (BADMODE). */
+/* Makes the listed mode with the same width, height, depth and frequency current: 0, or -2 (BADMODE);
+   the 24 Hz mode needs a restart first: 1 (RESTART), the mode stays. */
 int32_t ChangeDisplaySettings(const DEVMODE *dm, DWORD flags)
 {
     for (int m = 0; m < NMODES; m++)
         if (dm->dmPelsWidth == modes[m][0] && dm->dmPelsHeight == modes[m][1]
             && dm->dmBitsPerPel == modes[m][2] && dm->dmDisplayFrequency == modes[m][3]) {
+            if (modes[m][3] == 24) return 1;
             pthread_mutex_lock(&lock);
             currentMode = m;
             pthread_mutex_unlock(&lock);

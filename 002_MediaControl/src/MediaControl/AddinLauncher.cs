@@ -45,8 +45,7 @@ namespace MediaControl
                         // A LogLevel that is not a DWORD makes the cast throw. The catch keeps any
                         // value already assigned.
                         this.logLevel = (int)rk.GetValue("LogLevel", 0);
-                        // An absent LogFile value yields null rather than the empty default.
-                        logFileName = (string)rk.GetValue("LogFile");
+                        logFileName = (string)rk.GetValue("LogFile", logFileName);
                     }
                 }
             }

@@ -233,8 +233,13 @@ namespace MediaControl
                 }
                 DEVMODE devMode = mainDevice.deviceModes[newDeviceMode].deviceMode;
                 // Flags 0 applies the mode to the current session without storing it in the
-                // registry.
-                ChangeDisplaySettings(ref devMode, 0);
+                // registry. Any result but 0 (DISP_CHANGE_SUCCESSFUL) leaves the mode unchanged.
+                int result = ChangeDisplaySettings(ref devMode, 0);
+                if (result != 0)
+                {
+                    logger.Log(Level.Warn, "Device mode not changed for refresh rate " + refreshRate + " Hz : " + result, null);
+                    return false;
+                }
                 logger.Log(Level.Debug, "Changed device mode", null);
                 return true;
             }

@@ -145,16 +145,26 @@ namespace MediaControl
                 }
                 catch (Exception e)
                 {
-                    logger.Log(Level.Debug, "Error while registering remote control .Net Remoting...", e);
+                    logger.Log(Level.Error, "Error while registering remote control .Net Remoting...", e);
+                    Dispose();
+                    throw;
                 }
 
                 logger.Log(Level.Debug, "Starting remote control hook application...", null);
 
-                remoteControlHookProcess = new Process();
-                remoteControlHookProcess.StartInfo.FileName = RemoteControlHookApp;
-                remoteControlHookProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                remoteControlHookProcess.Start();
-                remoteControlHookProcess.PriorityClass = ProcessPriorityClass.BelowNormal;
+                try
+                {
+                    remoteControlHookProcess = new Process();
+                    remoteControlHookProcess.StartInfo.FileName = RemoteControlHookApp;
+                    remoteControlHookProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    remoteControlHookProcess.Start();
+                    remoteControlHookProcess.PriorityClass = ProcessPriorityClass.BelowNormal;
+                }
+                catch (Exception)
+                {
+                    Dispose();
+                    throw;
+                }
 
                 logger.Log(Level.Debug, "Remote control hook application started successfully", null);
             }
@@ -206,7 +216,7 @@ namespace MediaControl
                 }
 
                 if (channel != null) ChannelServices.UnregisterChannel(channel);
-                if (ThisRef != null) RemotingServices.Unmarshal(ThisRef);
+                if (ThisRef != null) RemotingServices.Disconnect(this);
             }
         }
 
@@ -649,13 +659,17 @@ namespace MediaControl
 
         IntPtr HookCallback(int nCode, IntPtr wParam, IntPtr lParam)
         {
+            if (nCode < 0)
+                return Win32.CallNextHookEx(_hookID, nCode, wParam, lParam);
+
+            IntPtr nextHookResult = IntPtr.Zero;
             if (this.MediaControl.SkipButton)
             {
                 this.MediaControl.SkipButton = false;
             }
             else if (!this.MediaControl.IsBlocked)
             {
-                Win32.CallNextHookEx(_hookID, nCode, wParam, lParam);
+                nextHookResult = Win32.CallNextHookEx(_hookID, nCode, wParam, lParam);
             }
 
             if (nCode >= 0 && wParam == (IntPtr)WM_KEYDOWN)
@@ -683,7 +697,7 @@ namespace MediaControl
             if (this.MediaControl.IsBlocked)
                 return (IntPtr)1;
 
-            return (IntPtr)0;
+            return nextHookResult;
         }
     }
 }

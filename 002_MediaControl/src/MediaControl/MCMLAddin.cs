@@ -599,10 +599,16 @@ namespace MediaControl
                         {
                             Media.enableROTRegistration();
                             GraphAPI graphAPI = new GraphAPI();
-                            graphAPI.load(-1, "ffdshow");
-                            graphAPI.CurrentAudioStream = value;
-                            graphAPI.Dispose();
-                            Media.releaseROTRegistration();
+                            try
+                            {
+                                graphAPI.load(-1, "ffdshow");
+                                graphAPI.CurrentAudioStream = value;
+                            }
+                            finally
+                            {
+                                graphAPI.Dispose();
+                                Media.releaseROTRegistration();
+                            }
                             currentAudioStream = value;
                         }
                         else if (Media.FFDShow.checkFFDShowStillActive())
@@ -644,10 +650,16 @@ namespace MediaControl
                         {
                             Media.enableROTRegistration();
                             GraphAPI graphAPI = new GraphAPI();
-                            graphAPI.load(-1, "ffdshow");
-                            graphAPI.CurrentSubtitleStream = value;
-                            graphAPI.Dispose();
-                            Media.releaseROTRegistration();
+                            try
+                            {
+                                graphAPI.load(-1, "ffdshow");
+                                graphAPI.CurrentSubtitleStream = value;
+                            }
+                            finally
+                            {
+                                graphAPI.Dispose();
+                                Media.releaseROTRegistration();
+                            }
                         }
                         else if(Media.FFDShow.checkFFDShowStillActive())
                         {
@@ -825,6 +837,8 @@ namespace MediaControl
                     ArrayList retVal = new ArrayList();
                     retVal.Add("没有书签");
                     lItem.Items = retVal;
+                    if (allBookmarksList == null)
+                        allBookmarksList = new ArrayList();
                     allBookmarksList.Add(lItem);
                     return allBookmarksList;
                 }
@@ -1650,6 +1664,7 @@ namespace MediaControl
                     return;
                 }
 
+                loadPreferences();
                 // Don't allow the addin to be used on an Extender
                 if ((_host.MediaCenterEnvironment != null) &&
                     !((bool)_host.MediaCenterEnvironment.Capabilities["console"]))
@@ -1676,7 +1691,6 @@ namespace MediaControl
                     logFileName = (string)parameters[1];
                     logLevel = (int)parameters[2];
                 }
-                loadPreferences();
                 // The messenger page needs no media library, so Media stays null in that mode.
                 // Members that dereference Media are only reached from the media pages.
                 if (!isMessenger)
@@ -1736,8 +1750,8 @@ namespace MediaControl
         }
 
         /// <summary>
-        /// Opens a page by name for an already running session. It always recreates Media from the
-        /// current playback title, or with the (false, false) form when there is no title. The
+        /// Opens a page by name for an already running session. It always disposes Media and recreates
+        /// it from the current playback title, or with the (false, false) form when there is no title. The
         /// "Streams" page is not opened when ffdshow is inactive. Logger setup runs at most once
         /// per instance, guarded by preferencesLoaded.
         /// </summary>
@@ -1755,6 +1769,8 @@ namespace MediaControl
                 }
 
                 logger.Log(Level.Debug, "Loading media control library...", null);
+                if (Media != null)
+                    Media.Dispose();
                 MediaExperience windowsMedia = _host.MediaCenterEnvironment.MediaExperience;
                 string mediaTitle = "";
                 if ((windowsMedia != null) && (windowsMedia.MediaMetadata != null) && (windowsMedia.MediaMetadata.ContainsKey("Title")))

@@ -148,7 +148,14 @@ namespace MediaControl
       {
         if (remoteOperation != null && mcmlAddin.eMail != null)
         {
-          remoteOperation.RemoveUser(mcmlAddin.eMail);
+          try
+          {
+            remoteOperation.RemoveUser(mcmlAddin.eMail);
+          }
+          catch (Exception ex)
+          {
+            logger.Log(log4net.Core.Level.Error, "Error while removing messenger user " + mcmlAddin.eMail, ex);
+          }
           if (channel != null)
           {
             ChannelServices.UnregisterChannel(channel);
@@ -229,7 +236,7 @@ namespace MediaControl
         remoteOperation.AddUser(eMail);
         mcmlAddin.UserFrom = remoteOperation.MessengerData.User.FriendlyName;
 
-        mcmlAddin.receivedTextUnclosed = @"{\rtf1\ansi\ansicpg1252\deff0\deflang1033{\fonttbl{\f0\fswiss\fprq2\fcharset0 Arial;}{\f1\fswiss\fprq2\fcharset0 Verdana;}{\f2\fswiss\fcharset0 Arial;}}{\colortbl ;\red0\green128\blue128;\red0\green0\blue128;\red128\green0\blue128;}{\*\generator Msftedit 5.41.21.2500;}\viewkind4\uc1\pard\pard\cf1\b\i\f0\fs60" + mcmlAddin.UserFrom + @"\par\pard\cf2\b0\i0\f1" + remoteOperation.MessengerData.TextMessage + @"\par";
+        mcmlAddin.receivedTextUnclosed = @"{\rtf1\ansi\ansicpg1252\deff0\deflang1033{\fonttbl{\f0\fswiss\fprq2\fcharset0 Arial;}{\f1\fswiss\fprq2\fcharset0 Verdana;}{\f2\fswiss\fcharset0 Arial;}}{\colortbl ;\red0\green128\blue128;\red0\green0\blue128;\red128\green0\blue128;}{\*\generator Msftedit 5.41.21.2500;}\viewkind4\uc1\pard\pard\cf1\b\i\f0\fs60 " + rtfText(mcmlAddin.UserFrom) + @"\par\pard\cf2\b0\i0\f1 " + rtfText(remoteOperation.MessengerData.TextMessage) + @"\par";
         mcmlAddin.ReceivedText = mcmlAddin.receivedTextUnclosed + "}";
         eventMessageReceivedHandler = new EventMessageReceivedHandler(remoteOperation_MessageReceived);
         remoteOperation.MessageReceived += eventMessageReceivedHandler;
@@ -248,8 +255,16 @@ namespace MediaControl
       {
         logger.Log(log4net.Core.Level.Debug, "Message received from " + e.MessengerData.User.FriendlyName + " : " + e.MessengerData.TextMessage, null);
       }
-      mcmlAddin.receivedTextUnclosed += "\\pard\\cf1\\b\\i\\f0\\fs60" + e.MessengerData.User.FriendlyName + "\\par\\pard\\cf2\\b0\\i0\\f1" + e.MessengerData.TextMessage + @"\par";
+      mcmlAddin.receivedTextUnclosed += "\\pard\\cf1\\b\\i\\f0\\fs60 " + rtfText(e.MessengerData.User.FriendlyName) + "\\par\\pard\\cf2\\b0\\i0\\f1 " + rtfText(e.MessengerData.TextMessage) + @"\par";
       mcmlAddin.ReceivedText = mcmlAddin.receivedTextUnclosed + "}";
+    }
+
+    /// <summary>
+    /// Text as rich-text content: backslashes and braces escaped.
+    /// </summary>
+    private static string rtfText(string text)
+    {
+      return text == null ? null : text.Replace("\\", "\\\\").Replace("{", "\\{").Replace("}", "\\}");
     }
 
   }

@@ -414,7 +414,7 @@ namespace MediaControl
 
 						LogLevel = (int)key.GetValue("LogLevel", 0);
 
-						logFileName = (string)key.GetValue("LogFile");
+						logFileName = (string)key.GetValue("LogFile", logFileName);
 
 						bootStrapDLL = AppPath + "\\MediaControlBootStrap.dll";
 
@@ -694,15 +694,22 @@ namespace MediaControl
 
 		private void InfoRaised(bool opened)
 		{
-			if (!testConnection())
-				return;
-
-			if (logger.Level == log4net.Core.Level.Debug)
+			try
 			{
-				logger.Log(log4net.Core.Level.Debug, "Info menu : " + (opened ? "opened" : "closed"), null);
-			}
+				if (!testConnection())
+					return;
 
-			remoteOperation.InfoMenu(opened);			
+				if (logger.Level == log4net.Core.Level.Debug)
+				{
+					logger.Log(log4net.Core.Level.Debug, "Info menu : " + (opened ? "opened" : "closed"), null);
+				}
+
+				remoteOperation.InfoMenu(opened);
+			}
+			catch (Exception ex)
+			{
+				logger.Log(log4net.Core.Level.Error, "Error during event management", ex);
+			}
 		}
 
 		private void Video_Stopping(string mediaName, int mediaTime)
@@ -982,6 +989,7 @@ namespace MediaControl
 					button = RemoteControlButton.VolumeMute;
 					break;
 				case APPCOMMAND_MEDIA_PAUSE:
+				case APPCOMMAND_MEDIA_PLAY_PAUSE:
 					button = RemoteControlButton.Pause;
 					break;
 
@@ -1121,10 +1129,7 @@ namespace MediaControl
 			}
 			catch (Exception ex)
 			{
-
-
-
-
+				logger.Log(log4net.Core.Level.Error, "Error while reading the remote control raw input", ex);
 			}
 			finally
 			{

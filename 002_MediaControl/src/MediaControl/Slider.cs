@@ -152,8 +152,9 @@ namespace MediaControl
                     // Parsed with the current culture. Null or unparsable input throws before
                     // current changes, and the catch leaves the value as it was.
                     float val = Single.Parse(value);
-                    // A string starting with '0' is negated: "05" gives -5, "0" stays 0.
-                    if ((value.Length > 0) && (value[0] == '0'))
+                    // A string of digits starting with '0' is negated: "05" gives -5, "0" stays 0,
+                    // "0.5" is a fraction and stays 0.5.
+                    if ((value.Length > 1) && (value[0] == '0') && Char.IsDigit(value[1]))
                     {
                         val = val * -1;
                     }

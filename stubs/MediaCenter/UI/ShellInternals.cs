@@ -15,7 +15,7 @@ namespace Microsoft.MediaCenter.UI
 
     class DisplayMode
     {
-        static DisplayMode() { }
+        internal DisplayMode() { }
     }
 
     class Environment

@@ -40,13 +40,16 @@ namespace LinFu.Delegates
         }
 
         /// <summary>
-        /// Both arrays null counts as equal. Otherwise the lengths and each position must match
-        /// exactly.
+        /// Both arrays null counts as equal, one null array as different. Otherwise the lengths and
+        /// each position must match exactly.
         /// </summary>
         private static bool CompareParameters(DelegateInfo info, Type[] parameterTypes)
         {
             if (info.Parameters == null && parameterTypes == null)
                 return true;
+
+            if (info.Parameters == null || parameterTypes == null)
+                return false;
 
             if (info.Parameters.Length != parameterTypes.Length)
                 return false;

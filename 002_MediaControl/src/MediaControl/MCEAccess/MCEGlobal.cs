@@ -240,7 +240,7 @@ namespace MediaControl.MCEAccess
 					}
 					
 					childGraph item = stack.Pop();
-					if (item.index >= item.data.Count)
+					if ((item.data == null) || (item.index >= item.data.Count))
 					{
 						continue;
 					}
@@ -257,9 +257,7 @@ namespace MediaControl.MCEAccess
 					IList children;
 					try
 					{
-						// A node whose Children cannot be read is shown as a leaf. A null Children
-						// list instead throws when its frame is popped, which ends the walk; the
-						// partial text is still logged.
+						// A node whose Children cannot be read, or are null, is shown as a leaf.
 						children = (System.Collections.IList)obj.Properties["Children"];
 						stack.Push(new childGraph(0, item.hierarchy+1, children, indent));
 					}
@@ -417,9 +415,8 @@ namespace MediaControl.MCEAccess
             DesktopManagerType = MediaCenterUI.GetType("Microsoft.MediaCenter.UI.DesktopManager");
             DisplayType = MediaCenterUI.GetType("Microsoft.MediaCenter.UI.Display");
             DisplayModeType = MediaCenterUI.GetType("Microsoft.MediaCenter.UI.DisplayMode");
-            // Only non-public static constructors match these flags. Index 0 throws if there is
-            // none.
-            DisplayModeConstructor = DisplayModeType.GetConstructors(BindingFlags.NonPublic | BindingFlags.Static)[0]; // take the first one ...
+            // The non-public instance constructors build display modes.
+            DisplayModeConstructor = DisplayModeType.GetConstructors(BindingFlags.NonPublic | BindingFlags.Instance)[0]; // take the first one ...
 		}
 
 		private static void getMethods()
