@@ -79,10 +79,10 @@ namespace MediaControlTests
 		}
 
 		[Fact]
-		public void getLanguage_ThrowsWhenTheLocaleHasNoData()
+		public void getLanguage_IsEmptyWhenTheLocaleHasNoData()
 		{
 			// The win32 stand-in has no locale data: nothing is written, so no NUL ends the name.
-			Assert.Throws<ArgumentOutOfRangeException>(() => new GraphAPI().getLanguage(0x409));
+			Assert.Equal("", new GraphAPI().getLanguage(0x409));
 		}
 	}
 }

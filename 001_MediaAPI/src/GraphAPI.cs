@@ -2084,12 +2084,11 @@ namespace MediaAPI
 							try
 							{
 								// The pid text starts four characters after the "pid" marker and
-								// runs up to the next space. It is parsed as hexadecimal, so "pid
-								// 1a2c " gives 0x1A2C, which is 6700. If there is no space after
-								// the marker, IndexOf returns -1 and Substring throws an
-								// ArgumentOutOfRangeException, which this catch does not handle.
+								// runs up to the next space or the end of the name. It is parsed as
+								// hexadecimal, so "pid 1a2c " gives 0x1A2C, which is 6700.
 								string pidStr = runningObjectName.Substring(iObjectIdx + 4);
-								pidStr = pidStr.Substring(0, pidStr.IndexOf(" "));
+								if (pidStr.Contains(" "))
+									pidStr = pidStr.Substring(0, pidStr.IndexOf(" "));
 								value = Int32.Parse(pidStr, NumberStyles.HexNumber);
 							}
 							catch(FormatException)
@@ -2295,9 +2294,8 @@ namespace MediaAPI
 				// or when the filters run out.
 				do
 				{
-					// This four-byte buffer is allocated on every pass and never freed in this
-					// method.
-					IntPtr fetched = Marshal.AllocCoTaskMem(4);
+					// One filter is asked for at a time, so no fetch count is needed.
+					IntPtr fetched = IntPtr.Zero;
 					if (enumFilters.Next(1, filters, fetched) != 0) 
 						break;
 					bool delete = true;
@@ -2524,9 +2522,8 @@ namespace MediaAPI
 			GetLocaleInfo(sPLCid, LOCALE_SLANGUAGE, info, 256);
 			if (info != null) 
 			{
-				// If GetLocaleInfo wrote nothing, there is no NUL, IndexOf returns -1, and
-				// Substring throws.
-				info = info.Substring(0,info.IndexOf('\0'));
+				// If GetLocaleInfo wrote nothing, there is no NUL and the name is empty.
+				info = info.Substring(0,Math.Max(info.IndexOf('\0'), 0));
 				// try to take off country zone
 				if (info.IndexOf("(") > 0)
 					info = info.Substring(0,info.IndexOf("(")-1);
@@ -2572,9 +2569,8 @@ namespace MediaAPI
 					return false;
 
 				graphStreams = new Dictionary<string, List<FilterStreamInfos>>();
-				// One fetch-count buffer serves the whole enumeration. It is not freed in this
-				// method.
-				IntPtr fetched = Marshal.AllocCoTaskMem(4);
+				// One filter is asked for at a time, so no fetch count is needed.
+				IntPtr fetched = IntPtr.Zero;
 				while (enumFilters.Next(filters.Length, filters, fetched) == 0) 
 				{
 					if (filters[0] != null) 
@@ -2594,6 +2590,7 @@ namespace MediaAPI
                         filters[0].QueryFilterInfo(out pInfo);
                         if (pInfo.pGraph != null)
                             Marshal.ReleaseComObject(pInfo.pGraph);
+                        pInfo.pGraph = null;
 
 						filterName = pInfo.achName;
 						#endregion
@@ -2679,6 +2676,11 @@ namespace MediaAPI
 								pSS.Info(i0, out mt, out flag, out lcid, out group, out ppszName, out ppObject, out ppUnk);
 
 								string streamName = Marshal.PtrToStringUni(ppszName);
+								Marshal.FreeCoTaskMem(ppszName);
+								if (ppObject != null)
+									Marshal.ReleaseComObject(ppObject);
+								if (ppUnk != null)
+									Marshal.ReleaseComObject(ppUnk);
 								string streamName2;
 
 								// With an LCID, the locale's language name goes into Name2. It
@@ -2790,6 +2792,7 @@ namespace MediaAPI
 											break;
 									}
 								}
+								DsUtils.FreeAMMediaType(mt);
 							} 
 							// graph is not selected ... release
 							if (pInfo.pGraph != null)
@@ -2876,7 +2879,7 @@ namespace MediaAPI
 					Marshal.ReleaseComObject(filter);
 				}
 			} 
-			catch {}
+			catch { return false; }
 
 			return true;
 		}
@@ -3115,8 +3118,8 @@ namespace MediaAPI
 				bool DShowSplitter = false;
 				IEnumPins pinEnum = null;
 				IPin[] pin = new DirectShowLib.IPin[1];
-				IntPtr fetched = Marshal.AllocCoTaskMem(4);
-				IntPtr fetchedDecoder = Marshal.AllocCoTaskMem(4);
+				IntPtr fetched = IntPtr.Zero;
+				IntPtr fetchedDecoder = IntPtr.Zero;
 				FilterInfo filterInfo;
 				Guid clsid;
 				while (filterEnumerator.Next(1, filter, fetchedDecoder) == 0)
@@ -3185,8 +3188,8 @@ namespace MediaAPI
 					}
 				}
 				Marshal.ReleaseComObject(filterEnumerator);
-				// no renderer ? release
-				if ( renderer == null)
+				// no renderer, or no ffdshow and no filter mapper to find one ? leave the graph as it is
+				if ( renderer == null || (decoder == null && filterMapper == null))
 					return false;
 
 				double dOffset = 0;
@@ -3252,7 +3255,8 @@ namespace MediaAPI
 					IEnumMoniker classEnumerator;
 					filterMapper.GetICreateDevEnum(ref devEnum);
 					// The legacy filter category is searched by friendly name for the ffdshow raw
-					// video filter. If none is found, decoder stays null.
+					// video filter. If none is found, decoder stays null and the splitter is
+					// connected back to the renderer.
 					devEnum.CreateClassEnumerator(CLSID_LegacyAmFilterCategory, out classEnumerator, CDef.DevmonFilter);
 
 					IMoniker[] monikers = new IMoniker[1];
@@ -3293,11 +3297,14 @@ namespace MediaAPI
 
 				// connect ffdshow between splitter & renderer
 				IEnumPins pinEnum2 = null;
-				decoder.EnumPins(out pinEnum2);
+				if (decoder == null)
+					decoderPinTo.Connect(inputPin, rendererPinAMMediaType);
+				else
+					decoder.EnumPins(out pinEnum2);
 				IPin[] pin2 = new DirectShowLib.IPin[1];
 				bool pause = false;
 				PinDirection direction;
-				while (pinEnum2.Next(1, pin2, fetched) == 0)
+				while (pinEnum2 != null && pinEnum2.Next(1, pin2, fetched) == 0)
 				{
 					pin2[0].QueryDirection(out direction);
 					// first connect splitter to ffdshow input
@@ -3331,11 +3338,14 @@ namespace MediaAPI
 				// through its original COM object.
 				if (DShowSplitter == true)
 					Marshal.ReleaseComObject(decoder);
-				else
+				else if (comObj != null)
 					Marshal.ReleaseComObject(comObj);
-				Marshal.ReleaseComObject(pinEnum2);
+				if (pinEnum2 != null)
+					Marshal.ReleaseComObject(pinEnum2);
 				DsUtils.FreeAMMediaType(rendererPinAMMediaType);
 				DsUtils.FreePinInfo(pPinInfo);
+				if (decoder == null)
+					return false;
 			}
 			catch (Exception)
 			{
