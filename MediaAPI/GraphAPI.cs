@@ -1923,7 +1923,7 @@ namespace MediaAPI
 				#region Init
 				m_speedRate = 10000;
 				m_bVisible = false;
-				m_iVolume = MAX_STREAMS;
+				m_iVolume = 100;
 				m_strCurrentFile = FileName;
 				m_bFullScreen = true;
 				_updateNeeded = true;
@@ -1986,7 +1986,7 @@ namespace MediaAPI
 				#region Init
 				m_speedRate = 10000;
 				m_bVisible = false;
-				m_iVolume = MAX_STREAMS;
+				m_iVolume = 100;
 				m_strCurrentFile = FileName;
 				m_bFullScreen = true;
 				_updateNeeded = true;
@@ -2253,7 +2253,7 @@ namespace MediaAPI
 			DsError.ThrowExceptionForHR(hr);
 
 			// Create and display the OlePropertyFrame
-			object oDevice = (object)filter;
+			object oDevice = filter;
 			try
 			{
 				// The property frame is modal and owned by the window in Handle. Failures are
@@ -3365,10 +3365,9 @@ namespace MediaAPI
 			try 
 			{
 				IBaseFilter fSrc;
-				ushort fString= 0xF845;
 				// This class ID is passed to the lookup, but the filter it finds is not used
 				// afterwards.
-				Guid ffdClass=new Guid(0x9852A670, fString, 0x491B, 0x9b, 0xe6, 0xeb, 0xd8, 0x41, 0xb8, 0xa6, 0x13);
+				Guid ffdClass=new Guid(0x9852A670, 0xF845, 0x491B, 0x9b, 0xe6, 0xeb, 0xd8, 0x41, 0xb8, 0xa6, 0x13);
 
 				DShowNET.Helper.DirectShowUtil.FindFilterByClassID(graph, ffdClass, out fSrc);
 				// The hard casts throw when the graph lacks a control, seeking or position

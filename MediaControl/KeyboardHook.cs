@@ -680,9 +680,9 @@ namespace MediaControl
                 {
                     int keyCode = Marshal.ReadInt32(lParam);
 
-                    bool controlPressed = ((int)Control.ModifierKeys & (int)Keys.Control) == (int)Keys.Control;
-                    bool shiftPressed = ((int)Control.ModifierKeys & (int)Keys.Shift) == (int)Keys.Shift;
-                    bool altPressed = ((int)Control.ModifierKeys & (int)Keys.Alt) == (int)Keys.Alt;
+                    bool controlPressed = (Control.ModifierKeys & Keys.Control) == Keys.Control;
+                    bool shiftPressed = (Control.ModifierKeys & Keys.Shift) == Keys.Shift;
+                    bool altPressed = (Control.ModifierKeys & Keys.Alt) == Keys.Alt;
                     try
                     {
                         _keyDown(this, (Keys)keyCode, controlPressed, shiftPressed, altPressed);

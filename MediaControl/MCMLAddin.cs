@@ -1586,7 +1586,6 @@ namespace MediaControl
                     // Mirrors the audio branch: the first subtitle stream is the default, and an
                     // enabled stream overrides it.
                     currentSubtitleStream = 0;
-                    int j2 = 0;
                     foreach (KeyValuePair<int, MediaAPI.FFDShowAPI.Stream> kvp in SubtitleStreamsFFDShow)
                     {
                         int streamIndex = kvp.Key;
@@ -1608,7 +1607,6 @@ namespace MediaControl
                         }
                         subtitleStreams.Add(streamName);
                         subtitleStreams2[streamName] = strLanguage;
-                        j2++;
                     }
                 }
                 else

@@ -39,13 +39,13 @@ namespace MediaControl
 
       // Get the child Accessible objects or their identifiers.
       int pcObtained;
-      Win32.AccessibleChildren(paccContainer as IAccessible, 0, paccContainer.accChildCount, rgvarChildren, out pcObtained);
+      Win32.AccessibleChildren(paccContainer, 0, paccContainer.accChildCount, rgvarChildren, out pcObtained);
 
       return rgvarChildren;
 
     }
 
-    private void GetAccessibleObjects(IntPtr imWindowHwnd, out IAccessible inputBox, out IAccessible submitButtion)
+    private void GetAccessibleObjects(IntPtr imWindowHwnd, out IAccessible inputBox, out IAccessible submitButton)
     {
       IntPtr AreaHwnd = Win32.FindWindowEx(imWindowHwnd, IntPtr.Zero, "DirectUIHWND", null);
       Guid IAccIDAccessiblePtr = new Guid("{618736E0-3C3D-11CF-810C-00AA00389B71}");          // the GUID for the accessibility interface IAccessible
@@ -64,10 +64,10 @@ namespace MediaControl
 
       // Get the child Accessible objects or their identifiers.
       int pcObtained;
-      Win32.AccessibleChildren(tempAcc as IAccessible, 0, cChildren, rgvarChildren, out pcObtained);
+      Win32.AccessibleChildren(tempAcc, 0, cChildren, rgvarChildren, out pcObtained);
 
       inputBox = null;
-      submitButtion = null;
+      submitButton = null;
       foreach (IAccessible acc in rgvarChildren)
       {
         int role = (int) acc.get_accRole(0);
@@ -78,7 +78,6 @@ namespace MediaControl
           IAccessible tempAcc2 = (IAccessible) rgvarChildren2[0];
           rgvarChildren2 = GetAccessibleChildren(tempAcc2);
 
-          int cpt = 0;
           foreach (IAccessible acc2 in rgvarChildren2)
           {
             role = (int)acc2.get_accRole(0);
@@ -91,12 +90,11 @@ namespace MediaControl
               string keyBoardShortCut = acc2.get_accKeyboardShortcut(0);
               if (keyBoardShortCut != null && keyBoardShortCut.Equals("Alt+N"))
               {
-                submitButtion = acc2;
+                submitButton = acc2;
               }
             }
-            if (inputBox != null && submitButtion != null)
+            if (inputBox != null && submitButton != null)
               return;
-            cpt++;
           }
           return;
         }
@@ -193,15 +191,15 @@ namespace MediaControl
           IMSNMessengerConversationWnd w = (IMSNMessengerConversationWnd)msn.InstantMessage(contactsList[mcmlAddin.eMail].SigninName);
           logger.Log(log4net.Core.Level.Debug, "Messenger Window :" + w.HWND, null);
           IAccessible inputBox = null;
-          IAccessible submitButtion = null;
+          IAccessible submitButton = null;
 
-          GetAccessibleObjects( new IntPtr(w.HWND), out inputBox, out submitButtion);
+          GetAccessibleObjects( new IntPtr(w.HWND), out inputBox, out submitButton);
           
           // write MSG into Live messenger input text box
           inputBox.set_accValue(0, message);
 
           // Click the send button
-          submitButtion.accDoDefaultAction(0);
+          submitButton.accDoDefaultAction(0);
 
           // Set focus to MCE 2006 Windows
           Win32.SetForegroundWindow(procs[0].MainWindowHandle.ToInt32());

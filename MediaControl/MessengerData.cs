@@ -38,7 +38,7 @@ namespace MediaControl
         protected MessengerData(SerializationInfo info, StreamingContext ctxt)
         {
             this.user = (MessengerUser)info.GetValue("user", typeof(MessengerUser));
-            this.TextMessage = (String)info.GetString("TextMessage");
+            this.TextMessage = info.GetString("TextMessage");
         }
 
         #region ISerializable Members

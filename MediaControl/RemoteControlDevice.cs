@@ -24,15 +24,15 @@ namespace MediaControl
 		/// <summary>
 		/// Types de périphérique HID
 		/// </summary>
-		private const int RIdev_REMOVE = 1;
-		private const int RIdev_EXCLUDE = 16;
-		private const int RIdev_PAGEONLY = 32;
-		private const int RIdev_NOLEGACY = 48;
-		private const int RIdev_INPUTSINK = 256;
-		private const int RIdev_CAPTUREMOUSE = 512;
-		private const int RIdev_NOHOTKEYS = 512;
-		private const int RIdev_APPKEYS = 1024;
-		private const int RIdev_EXMODEMASK = 240;
+		private const int RIDEV_REMOVE = 1;
+		private const int RIDEV_EXCLUDE = 16;
+		private const int RIDEV_PAGEONLY = 32;
+		private const int RIDEV_NOLEGACY = 48;
+		private const int RIDEV_INPUTSINK = 256;
+		private const int RIDEV_CAPTUREMOUSE = 512;
+		private const int RIDEV_NOHOTKEYS = 512;
+		private const int RIDEV_APPKEYS = 1024;
+		private const int RIDEV_EXMODEMASK = 240;
 
 		/// <summary>
 		/// Messages Windows
@@ -380,22 +380,21 @@ namespace MediaControl
 			// Enregistrer pour recevoir les évenements clavier
 			rid[0].usUsagePage = 0xFFBC;
 			rid[0].usUsage = 0x88;
-			// 0x0100 is RIDEV_INPUTSINK. Input reaches hookHandle even when the window is not in
-			// the foreground.
-			rid[0].dwFlags = 0x0100; // RIDEV_INPUTSINK;   
+			// Input reaches hookHandle even when the window is not in the foreground.
+			rid[0].dwFlags = RIDEV_INPUTSINK;
 			rid[0].hwndTarget = hookHandle;
 
 
 			// Enregistrer pour recevoir les evenements appcommand mouse specific => Telecommande MCE
 			rid[1].usUsagePage = 12;
 			rid[1].usUsage = 1;
-			rid[1].dwFlags = 0x0100; // RIDEV_INPUTSINK;   
+			rid[1].dwFlags = RIDEV_INPUTSINK;
 			rid[1].hwndTarget = hookHandle;
 
 			// Enregistrer pour recevoir les evenements appcommand OEM Custom - sera interprété en événement clavier
 			rid[2].usUsagePage = 12;
 			rid[2].usUsage = 0x80;
-			rid[2].dwFlags = 0x0100; // RIDEV_INPUTSINK;   
+			rid[2].dwFlags = RIDEV_INPUTSINK;
 			rid[2].hwndTarget = hookHandle;
 
 			try
@@ -420,7 +419,7 @@ namespace MediaControl
 
 						// Only the stored value 1, or a missing value, enables the bootstrap. Any
 						// other integer disables it.
-						enableBootstrap = (int)key.GetValue("EnableBootstrap", 1) == 1 ? true : false;
+						enableBootstrap = (int)key.GetValue("EnableBootstrap", 1) == 1;
 					}
 				}
 
@@ -827,7 +826,6 @@ namespace MediaControl
 			}
 			catch (Exception)
 			{				
-				{ }
 			}
 
 		}
@@ -840,16 +838,12 @@ namespace MediaControl
 			switch (message.Msg)
 			{
 				case WM_KEYDOWN:
-					IntPtr param = message.WParam;
 					// Only the low 32 bits of WParam are used, which is where the virtual-key code
 					// sits.
-					int param2 = param.ToInt32();
-					ProcessKeyDown(param2);
+					ProcessKeyDown(message.WParam.ToInt32());
 					break;
 				case WM_APPCOMMAND:
-					IntPtr lParam = message.LParam;
-
-					int parameters = lParam.ToInt32();
+					int parameters = message.LParam.ToInt32();
 
 					// An OEM app command sent to our own hook window is dropped here. Page 12
 					// usage 0x80 is registered for raw input, which makes such buttons arrive as
@@ -867,7 +861,7 @@ namespace MediaControl
 
 					break;
 				case WM_INPUT:
-					ProcessInputCommand(ref message); ;					
+					ProcessInputCommand(ref message);					
 					break;
 			}
 		}
@@ -1051,7 +1045,7 @@ namespace MediaControl
 
 			Int64 result = 0;
 
-			IntPtr pdwSize;
+			IntPtr buffer;
 
 
 			uint dwSize = 0;
@@ -1061,7 +1055,7 @@ namespace MediaControl
 				// With a null buffer, this call only reports in dwSize how many bytes the input
 				// needs. The buffer is then allocated to exactly that size.
 				GetRawInputData(message.LParam, RID_INPUT, IntPtr.Zero, ref dwSize, (uint)Marshal.SizeOf(typeof(RAWINPUTHEADER)));
-				pdwSize = Marshal.AllocHGlobal((int)dwSize);
+				buffer = Marshal.AllocHGlobal((int)dwSize);
 
 			}
 			catch (Exception ex)
@@ -1074,7 +1068,7 @@ namespace MediaControl
 
 			try
 			{
-				if (pdwSize == IntPtr.Zero)
+				if (buffer == IntPtr.Zero)
 				{
 
 
@@ -1085,7 +1079,7 @@ namespace MediaControl
 				// The second call fills the buffer. Any byte count other than the size reported by
 				// the first call means the data is not used. The finally block still frees the
 				// buffer.
-				if (GetRawInputData(message.LParam, RID_INPUT, pdwSize, ref dwSize, (uint)Marshal.SizeOf(typeof(RAWINPUTHEADER))) != dwSize)
+				if (GetRawInputData(message.LParam, RID_INPUT, buffer, ref dwSize, (uint)Marshal.SizeOf(typeof(RAWINPUTHEADER))) != dwSize)
 				{
 
 
@@ -1095,7 +1089,7 @@ namespace MediaControl
 
 				// Only the header and the RAWHID block are mapped into the struct. The report
 				// bytes that follow them are read separately, by pointer.
-				RAWINPUT raw = (RAWINPUT)Marshal.PtrToStructure(pdwSize, typeof(RAWINPUT));
+				RAWINPUT raw = (RAWINPUT)Marshal.PtrToStructure(buffer, typeof(RAWINPUT));
 
 				// Only HID input yields a button code. For mouse or keyboard input, and on any
 				// early return, result stays 0, the switch below maps nothing and the button stays
@@ -1110,7 +1104,7 @@ namespace MediaControl
 					// The HID payload starts right after the header and the RAWHID block. The
 					// extra +1 skips the first payload byte, so rawdata[0] holds the second byte
 					// of the report. That is also why one byte fewer than dwSizHid is copied.
-					int pointerPos = pdwSize.ToInt32() + Marshal.SizeOf(typeof(RAWINPUT)) + 1;
+					int pointerPos = buffer.ToInt32() + Marshal.SizeOf(typeof(RAWINPUT)) + 1;
 
 
 
@@ -1135,7 +1129,7 @@ namespace MediaControl
 			{
 				// This runs on every path after allocation, including the early returns above, so
 				// each message frees the buffer it allocated.
-				Marshal.FreeHGlobal(pdwSize);
+				Marshal.FreeHGlobal(buffer);
 			}
 
 

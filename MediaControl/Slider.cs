@@ -50,7 +50,7 @@ namespace MediaControl
             {
                 // Measured from zero, not from min, and never clamped. With the defaults: 2000 /
                 // 20000 = 0.1. A negative current gives a negative result.
-                return (float)(current / (max - min));
+                return current / (max - min);
             }
         }
 
@@ -116,9 +116,7 @@ namespace MediaControl
         {
             get
             {
-                float res = 0;
-                res = current;
-                return res;
+                return current;
             }
             set
             {

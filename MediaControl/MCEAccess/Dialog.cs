@@ -73,8 +73,6 @@ namespace MediaControl.MCEAccess
             {
                 logger.Log(log4net.Core.Level.Error, "dialog null", null);
             }
-            // This value is boxed into the argument array and is never read back after the call.
-            int retVal = -1;
             try
             {
                 // The OK menu item is read from a static property on each call. Any reflection
@@ -83,7 +81,7 @@ namespace MediaControl.MCEAccess
                         , new object[] {title, description, 
                             this.dialogType.GetProperty("OK").GetValue(null,null) //dialog Menu Item
                             , notificationIconEnum // notification icon
-                            , retVal }); //int
+                            , -1 }); //int
             }
             catch (Exception e)
             {

@@ -74,17 +74,13 @@ namespace LinFu.Common
         {
             get 
             {
-                double value = 0;
-
                 // With no tests yet this returns 0, avoiding 0.0/0.0, which would give NaN.
                 if (_testCount == 0)
                     return 0;
 
                 // This is the fraction of tests that matched, from 0 to 1. For example, 3 matches
                 // in 4 tests gives 0.75.
-                value = (double)_matches / (double)_testCount;
-
-                return value;
+                return (double)_matches / _testCount;
             }
         }
 
