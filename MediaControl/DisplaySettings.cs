@@ -308,8 +308,8 @@ namespace MediaControl
                 if (success)
                 {
                     string deviceString = dd.DeviceString.Trim();
-                    // Bit 4 of StateFlags picks the adapter kept as mainDevice. If no adapter sets
-                    // it, the index from the previous enumeration stays.
+                    // Flag 4 of StateFlags (primary device) picks the adapter kept as mainDevice. If
+                    // no adapter sets it, the index from the previous enumeration stays.
                     if ((dd.StateFlags & 4) != 0)
                     {
                         mainDevice = devId;
